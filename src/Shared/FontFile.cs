@@ -31,6 +31,16 @@ namespace Shared
     }
 
     [Serializable]
+    public class FontInfo
+    {
+    }
+
+    [Serializable]
+    public class FontCommon
+    {
+    }
+
+    [Serializable]
     public class FontPage
     {
         [XmlAttribute("id")]        
