@@ -16,6 +16,11 @@ namespace Tetris
 
         Shared.BmFont font;
 
+        public Animation(Shared.BmFont font)
+        {
+            this.font = font;
+        }
+
         public void Update(GameTime gameTime)
         {
             // Once done, further updates leave position and alpha unchanged.
@@ -42,7 +47,7 @@ namespace Tetris
 
             // This opens and closes its own batch, so call it outside any other Begin/End pair.
             spriteBatch.Begin();
-            font.draw(DateTime.Now.ToString("HH mm"), new Vector2(100f, 50f), spriteBatch);
+            font.draw(DateTime.Now.ToString("HH mm"), pos, spriteBatch);
             spriteBatch.End();
         }
     }

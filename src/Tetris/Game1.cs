@@ -77,6 +77,7 @@ namespace Tetris
         float newBlockTimeout = 200.0f;
 
         List<Animation> animation = new List<Animation>();
+        BmFont bmFont;
 
         public enum GameState
         {
@@ -397,6 +398,7 @@ namespace Tetris
             frameObj = Content.Load<Model>("frame");
             blockModel = Content.Load<Model>("blockFrame");
             font = Content.Load<SpriteFont>("Arcade_0");
+            bmFont = new BmFont("bmfont.xml", "bmfont", Content);
 
             skyTexture = Content.Load<Texture2D>("sky2");
             SFXding = Content.Load<SoundEffect>("ding");
@@ -568,6 +570,9 @@ namespace Tetris
 
         protected override void Update(GameTime gameTime)
         {
+            foreach (Animation anim in animation)
+                anim.Update(gameTime);
+
             #region KeyboardConfiguration
 
             // Pressing R starts rebinding. The first single key pressed becomes rotate, and the
@@ -951,6 +956,7 @@ namespace Tetris
             }
 
             PlayerLines += line;
+            animation.Add(new Animation(bmFont));
 
 
 
@@ -1330,6 +1336,9 @@ namespace Tetris
             }
             spriteBatch.End();
             #endregion
+
+            foreach (Animation anim in animation)
+                anim.Render(spriteBatch, GraphicsDevice, camera.ProjectionMatrix, camera.ViewMatrix, camera.WorldMatrix);
 
 
 
