@@ -1036,11 +1036,12 @@ namespace Tetris
                         level++;
                     }
                 }
-                // The top row is emptied after its copy because no row above it can fill it.
-                if (y == 0)
-                {
-                    field[y] = new int[COLUMNS];
-                }
+            }
+            // The rows above the last one written are emptied because no row above them can fill
+            // them. With no full row, row ends at -1 and the top row keeps its cells.
+            for (; row >= 0; row--)
+            {
+                field[row] = new int[COLUMNS];
             }
             return lines;
         }
