@@ -55,11 +55,11 @@ namespace Tetris.Tests
         }
 
         /// <summary>Draws the game's frame again and reads one pixel of it back.</summary>
-        public static Color Pixel(Game1 game, float x, float y)
+        public static Color Pixel(Game1 game, int x, int y)
         {
             typeof(Game1).GetMethod("Draw", Instance).Invoke(game, new object[] { Get<GameTime>(game, "_gameTime") });
             var pixel = new Color[1];
-            game.GraphicsDevice.GetBackBufferData(new Rectangle((int)x, (int)y, 1, 1), pixel, 0, 1);
+            game.GraphicsDevice.GetBackBufferData(new Rectangle(x, y, 1, 1), pixel, 0, 1);
             return pixel[0];
         }
 
