@@ -706,14 +706,15 @@ namespace Tetris
                 oldpos = a;
                 for (int i = 0; i < 4; i++)
                 {
+                    b[i] = a[i];
                     int x = a[i].y - p.y;
                     int y = a[i].x - p.x;
                     a[i].x = p.x - x;
                     a[i].y = p.y + y;
                 }
 
-                // On a blocked turn the cells are restored from b. Update copies a into b at the
-                // end of every frame, so b holds this frame's starting position.
+                // On a blocked turn the cells are restored from b, which holds them as they were
+                // before the turn.
                 if (!check())
                 {
                     for (int i = 0; i < 4; i++)

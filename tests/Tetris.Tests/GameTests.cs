@@ -73,6 +73,14 @@ namespace Tetris.Tests
             Assert.Equal(new[] { (6, 2), (5, 2), (4, 2), (3, 2) }, Cells(game));
             Assert.False(Get<bool>(game, "isRotating"));
 
+            // A turn blocked on the frame a piece spawns leaves it where it spawned.
+            Get<int[][]>(game, "field")[0][5] = 0;
+            Get<int[][]>(game, "field")[1][3] = 2;
+            Set(game, "nextblock", 1);
+            Set(game, "col", -1);
+            Step(game, 1, Keys.Up);
+            Assert.Equal(new[] { (5, 1), (5, 2), (5, 3), (5, 4) }, Cells(game));
+
             Spawn(game, 7);
             var square = Cells(game);
             Step(game, 1, Keys.Up);
