@@ -26,11 +26,11 @@ namespace Shared
             _fontRenderer = new FontRenderer(fontFile, this.fontTexture);
         }
         /// <summary>
-        /// Positions are truncated to whole pixels, and text is always drawn white.
+        /// Positions are truncated to whole pixels, and text is drawn white unless tinted.
         /// </summary>
-        public void draw(String message, Vector2 pos, SpriteBatch _spriteBatch)
+        public void draw(String message, Vector2 pos, SpriteBatch _spriteBatch, Color? tint = null)
         {
-            _fontRenderer.DrawText(_spriteBatch, (int)pos.X, (int)pos.Y, message);
+            _fontRenderer.DrawText(_spriteBatch, (int)pos.X, (int)pos.Y, message, tint);
         }
 
         public void draw(String message, Vector2 pos, SpriteBatch _spriteBatch, float scale)

@@ -37,7 +37,7 @@ namespace Shared
             }
         }
 
-        public void DrawText(SpriteBatch spriteBatch, int x, int y, string text)
+        public void DrawText(SpriteBatch spriteBatch, int x, int y, string text, Color? tint = null)
         {
             int posx = x;
             int posy = y;
@@ -52,7 +52,7 @@ namespace Shared
                     // Offsets place the glyph box relative to the pen. The pen then moves by
                     // XAdvance, not by Width.
                     Vector2 pos = new Vector2(posx+fontChar.XOffset, posy+fontChar.YOffset);
-                    Color color = Color.White;
+                    Color color = tint ?? Color.White;
                     spriteBatch.Draw(_texture, pos, rect, color);//source, destination
                     posx += fontChar.XAdvance;
                 }

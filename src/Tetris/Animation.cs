@@ -47,7 +47,7 @@ namespace Tetris
 
             // This opens and closes its own batch, so call it outside any other Begin/End pair.
             spriteBatch.Begin();
-            font.draw(DateTime.Now.ToString("HH mm"), pos, spriteBatch);
+            font.draw(DateTime.Now.ToString("HH mm"), pos, spriteBatch, Color.White * alpha);
             spriteBatch.End();
         }
     }

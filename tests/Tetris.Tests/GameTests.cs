@@ -152,7 +152,13 @@ namespace Tetris.Tests
             var start = viewport.Project(Vector3.Zero, camera.ProjectionMatrix, camera.ViewMatrix, camera.WorldMatrix);
             var at = viewport.Project(Get<Vector3>(animation, "worldPosition"), camera.ProjectionMatrix, camera.ViewMatrix, camera.WorldMatrix);
             Assert.True(at.Y < start.Y);
-            Assert.Equal(Color.White, Pixel(game, (int)at.X + 2, (int)at.Y + 2));
+            var drawn = Pixel(game, (int)at.X + 2, (int)at.Y + 2);
+            Set(animation, "isDone", true);
+            var behind = Pixel(game, (int)at.X + 2, (int)at.Y + 2);
+            Set(animation, "isDone", false);
+            float alpha = Get<float>(animation, "alpha");
+            Assert.InRange(alpha, 0.5f, 0.95f);
+            Assert.Equal(255 * alpha + behind.R * (1 - alpha), drawn.R, 2.0);
 
             Step(game, 30);
             Assert.True(Get<bool>(animation, "isDone"));
