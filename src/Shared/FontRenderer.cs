@@ -70,7 +70,7 @@ namespace Shared
                 if (_characterMap.TryGetValue(c, out fontChar))
                 {
                     Rectangle rect = new Rectangle(fontChar.X, fontChar.Y, fontChar.Width, fontChar.Height);
-                    Vector2 pos = new Vector2(posx + fontChar.XOffset, posy + fontChar.YOffset);
+                    Vector2 pos = new Vector2(posx + fontChar.XOffset * scale, posy + fontChar.YOffset * scale);
                     Color color = Color.White;
                     spriteBatch.Draw(_texture, pos, rect, color, 0, Vector2.Zero, scale, SpriteEffects.None, 0);//source, destination
                     // The advance is scaled and truncated per glyph, so rounding loss builds up

@@ -55,22 +55,27 @@ namespace Tetris.Tests
             var font = FontLoader.Load(Description);
             var renderer = new FontRenderer(font, game.Content.Load<Texture2D>("bmfont"));
 
-            var drawn = Render(game, renderer, "11");
+            var drawn = Render(game, batch => renderer.DrawText(batch, 0, 0, "11"));
             Assert.Equal(Color.White, drawn[8 + 32]);
-            Assert.Equal(drawn, Render(game, renderer, "1x1"));
+            Assert.Equal(drawn, Render(game, batch => renderer.DrawText(batch, 0, 0, "1x1")));
+
+            // Scaled twice, an offset of 1 starts the glyph 2 pixels on.
+            font.Chars.First(c => c.ID == '1').XOffset = 1;
+            var scaled = Render(game, batch => renderer.DrawText(batch, 0, 0, "1", 2));
+            Assert.Equal((Color.Black, Color.White), (scaled[1], scaled[2]));
 
             font.Chars.Add(font.Chars[1]);
             Assert.Throws<ArgumentException>(() => new FontRenderer(font, null));
         }
 
-        static Color[] Render(Game1 game, FontRenderer renderer, string text)
+        static Color[] Render(Game1 game, Action<SpriteBatch> draw)
         {
             using var target = new RenderTarget2D(game.GraphicsDevice, 32, 16);
             using var batch = new SpriteBatch(game.GraphicsDevice);
             game.GraphicsDevice.SetRenderTarget(target);
             game.GraphicsDevice.Clear(Color.Black);
             batch.Begin();
-            renderer.DrawText(batch, 0, 0, text);
+            draw(batch);
             batch.End();
             game.GraphicsDevice.SetRenderTarget(null);
             var pixels = new Color[32 * 16];
