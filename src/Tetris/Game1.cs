@@ -172,11 +172,12 @@ namespace Tetris
 
         /// <summary>
         /// Changing the back buffer can raise this event again. The flag stops it from recursing
-        /// while the render target, camera and text layout are rebuilt for the new size.
+        /// while the render target, camera and text layout are rebuilt for the new size. A
+        /// minimised window with no client area keeps them until it is restored.
         /// </summary>
         private void Window_ClientSizeChanged(object sender, EventArgs e)
         {
-            if (!clientsizeChanging)
+            if (!clientsizeChanging && Window.ClientBounds.Width > 0 && Window.ClientBounds.Height > 0)
             {
                 clientsizeChanging = true;
                 graphics.PreferredBackBufferWidth = this.Window.ClientBounds.Width;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -231,6 +232,15 @@ namespace Tetris.Tests
             setSize.DynamicInvoke(game.Window.Handle, 640, 480);
             game.Window.GetType().GetMethod("ClientResize").Invoke(game.Window, new object[] { 640, 480 });
             Step(game, 1);
+            var shown = Get<RenderTarget2D>(game, "reflectionMap");
+
+            // Where a platform reports a minimised window as having no client area, the target is kept.
+            Set(game.Window, "_width", 0);
+            Set(game.Window, "_height", 0);
+            typeof(GameWindow).GetMethod("OnClientSizeChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game.Window, null);
+            Assert.Same(shown, Get<RenderTarget2D>(game, "reflectionMap"));
+            Set(game.Window, "_width", 640);
+            Set(game.Window, "_height", 480);
 
             var target = Get<RenderTarget2D>(game, "reflectionMap");
             Assert.Equal((640, 480), (target.Width, target.Height));
