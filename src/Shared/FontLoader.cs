@@ -13,7 +13,7 @@ namespace Shared
         {
             // Load from XML into a file
             XmlSerializer serializer = new XmlSerializer(typeof(FontFile));
-            TextReader textReader = new StreamReader(filename);
+            using TextReader textReader = new StreamReader(filename);
             FontFile ff = (FontFile)serializer.Deserialize(textReader);
             textReader.Close();
             return ff;
