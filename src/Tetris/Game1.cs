@@ -30,7 +30,7 @@ namespace Tetris
 
         const int SCORE_ONE = 40;
         const int SCORE_TWO = 100;
-        const int SCORE_TREE = 300;
+        const int SCORE_THREE = 300;
         const int SCORE_FOUR = 1200;
         int PlayerScore = 0;
         SoundEffect SFXding;
@@ -65,7 +65,7 @@ namespace Tetris
         float rotationStep = 0.0f;
         float rotationTarget;
 
-        bool isMooving = false;
+        bool isMoving = false;
         float positionX = 0;
 
         float[][] figures = new float[8][];
@@ -677,12 +677,12 @@ namespace Tetris
 
             // While any cleared row is still settling, input, gravity and line checks are skipped
             // for the whole frame.
-            bool isAnimateing = false;
+            bool isAnimating = false;
             for (int y = 0; y < ROWS; y++)
             {
                 if (animateLines[y] > 0f)
                 {
-                    isAnimateing = true;
+                    isAnimating = true;
                     animateLines[y] -= (0.01f * gameTime.ElapsedGameTime.Milliseconds);
                     if (animateLines[y] < 0f)
                     {
@@ -691,7 +691,7 @@ namespace Tetris
                 }
             }
 
-            if (isAnimateing)
+            if (isAnimating)
             {
                 return;
             }
@@ -735,7 +735,7 @@ namespace Tetris
             }
 
 
-            if (!isMooving)
+            if (!isMoving)
             {
                 if (ControllerLeft() && !ControllerRight())
                 {
@@ -789,14 +789,14 @@ namespace Tetris
                                 // move that has already happened.
                                 positionX = 1.0f;
                                 moveSpeed = -0.014f;
-                                isMooving = true;
+                                isMoving = true;
                             }
                         }
                         else
                         {
                             positionX = 1.0f;
                             moveSpeed = -0.014f;
-                            isMooving = true;
+                            isMoving = true;
                         }
                     }
                 }
@@ -846,20 +846,20 @@ namespace Tetris
                                 }
                                 positionX = -1.0f;
                                 moveSpeed = 0.014f;
-                                isMooving = true;
+                                isMoving = true;
                             }
                         }
                         else
                         {
                             positionX = -1.0f;
                             moveSpeed = 0.014f;
-                            isMooving = true;
+                            isMoving = true;
                         }
                     }
                 }
             }
 
-            if (isMooving)
+            if (isMoving)
             {
                 // The sign of moveSpeed picks the end condition. The slide stops once positionX
                 // crosses zero from either side.
@@ -869,7 +869,7 @@ namespace Tetris
                     if (positionX < 0)
                     {
                         positionX = 0;
-                        isMooving = false;
+                        isMoving = false;
                     }
                 }
                 else
@@ -877,7 +877,7 @@ namespace Tetris
                     if (positionX > 0)
                     {
                         positionX = 0;
-                        isMooving = false;
+                        isMoving = false;
                     }
                 }
             }
@@ -950,7 +950,7 @@ namespace Tetris
             }
             if (line == 3)
             {
-                PlayerScore += SCORE_TREE * level;
+                PlayerScore += SCORE_THREE * level;
             }
             if (line == 4)
             {
@@ -1226,13 +1226,13 @@ namespace Tetris
 
                 #region Render stopped blocks
                 camera.PushMatrix();
-                bool isAnimateing = false;
+                bool isAnimating = false;
                 camera.Translate(5f, 11f, 0.3f);
                 camera.Scale(1f, 1f, 0.5f);
                 for (int y = 0; y < ROWS; y++)
                 {
                     if (animateLines[y] > 0f)
-                        isAnimateing = true;
+                        isAnimating = true;
                     for (int x = 0; x < COLUMNS; x++)
                     {
                         if (field[y][x] != 0)
@@ -1252,7 +1252,7 @@ namespace Tetris
                 #region Render playing block
                 if (gameState == GameState.PLAYING || gameState == GameState.PAUSED)
                 {
-                    if (col > -1 && !isAnimateing)
+                    if (col > -1 && !isAnimating)
                     {
                         for (int i = 0; i < 4; i++)
                         {
