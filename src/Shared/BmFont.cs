@@ -18,11 +18,11 @@ namespace Shared
         /// The first argument is the XML font description, read from disk under the content root;
         /// the second is a texture asset loaded through the content manager.
         /// </summary>
-        public BmFont(string fontTexture, string png, ContentManager c)
+        public BmFont(string xmlFile, string textureAsset, ContentManager c)
         {
-            fontFilePath = Path.Combine(c.RootDirectory, fontTexture);
+            fontFilePath = Path.Combine(c.RootDirectory, xmlFile);
             fontFile = FontLoader.Load(fontFilePath);
-            this.fontTexture = c.Load<Texture2D>(png);
+            this.fontTexture = c.Load<Texture2D>(textureAsset);
             _fontRenderer = new FontRenderer(fontFile, this.fontTexture);
         }
         /// <summary>
