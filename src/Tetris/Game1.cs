@@ -252,7 +252,7 @@ namespace Tetris
 
             // The lower half of the field is filled with random colours 0..6 for the idle screen.
             // StartGame clears it.
-            for (int y = COLUMNS; y < ROWS; y++)
+            for (int y = ROWS / 2; y < ROWS; y++)
             {
                 for (int x = 0; x < COLUMNS; x++)
                 {
@@ -996,7 +996,7 @@ namespace Tetris
             }
             return true;
         }
-        float[] animateLines = new float[20];
+        float[] animateLines = new float[ROWS];
         /// <summary>
         /// Rows are compacted bottom-up in place. row is the write index and y is the read index. A
         /// full row is copied but row is not decremented, so the next row above overwrites it.
@@ -1004,9 +1004,9 @@ namespace Tetris
         int CheckLines()
         {
             //find lines consisten of 10 points
-            int row = 19;
+            int row = ROWS - 1;
             int lines = 0;
-            for (int y = 19; y >= 0; y--)
+            for (int y = ROWS - 1; y >= 0; y--)
             {
                 // animateLines[row] records how many full rows were found below this point, which
                 // is how far the row drops. Draw shows it offset by that amount while Update
