@@ -23,7 +23,7 @@ namespace Shared
         public void SetSTDCamera()
         {
             ProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(
-     MathHelper.ToRadians(60), (float)Window.ClientBounds.Width / (float)Window.ClientBounds.Height, 0.1f, 1000);
+     MathHelper.ToRadians(60), (float)Window.ClientBounds.Width / Window.ClientBounds.Height, 0.1f, 1000);
 
             ViewMatrix =
                 Matrix.CreateLookAt(CameraPosition, CameraTarget,

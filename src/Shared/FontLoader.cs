@@ -14,9 +14,7 @@ namespace Shared
             // Load from XML into a file
             XmlSerializer serializer = new XmlSerializer(typeof(FontFile));
             using TextReader textReader = new StreamReader(filename);
-            FontFile ff = (FontFile)serializer.Deserialize(textReader);
-            textReader.Close();
-            return ff;
+            return (FontFile)serializer.Deserialize(textReader);
         }
     }
 }

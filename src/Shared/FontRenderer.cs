@@ -31,9 +31,7 @@ namespace Shared
             // throw, which stops construction.
             foreach (var c in _fontFile.Chars)
             {
-                char mychar = (char)c.ID;
-               
-                _characterMap.Add(mychar, c);
+                _characterMap.Add((char)c.ID, c);
             }
         }
 

@@ -937,9 +937,8 @@ namespace Tetris
         /// </summary>
         public void AddScore(int line)
         {
-            float pitch = 0;
             // The pitch is one of 0.2, 0.3 or 0.4.
-            pitch = (rand.Next() % 3f / 10.0f) + 0.2f;
+            float pitch = (rand.Next() % 3f / 10.0f) + 0.2f;
             if (line == 1)
             {
                 PlayerScore += SCORE_ONE * level;
@@ -963,16 +962,13 @@ namespace Tetris
 
 
 
-            float volume = 1.0f;
-
-            float pan = 0.0f;
             if (line == 4)
             {
                 SFXTetris.Play(0.5f, 0, 0);
             }
             else
             {
-                SFXding.Play(volume, pitch, pan);
+                SFXding.Play(1.0f, pitch, 0.0f);
             }
 
             SetLevelValue(level - 1);
